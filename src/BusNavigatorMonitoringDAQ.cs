@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using torneTec.MDF;
 using torneTec.Common.Automation;
 using System.Threading;
 using torneTec.BusNavigator.Internal;
