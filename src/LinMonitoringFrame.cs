@@ -57,7 +57,7 @@ public class LinMonitoringFrame : MonitoringFrame, torneTec.BusNavigator.Monitor
             // cool table parsing algorithm... :-)
             if (this.LINChecksumEnhanced)
             {
-              if (this.Direction == torneTec.BusNavigator.Monitoring.DataService.Data.Direction.Direction_Rx)
+              if (this.Direction == torneTec.BusNavigator.Monitoring.DataService.Data.Direction.Rx)
               {
                 csm = ChecksumMode.EnhancedMit; // mixed ids
               }
@@ -68,7 +68,7 @@ public class LinMonitoringFrame : MonitoringFrame, torneTec.BusNavigator.Monitor
             }
             else
             {
-              if (this.Direction == torneTec.BusNavigator.Monitoring.DataService.Data.Direction.Direction_Rx)
+              if (this.Direction == torneTec.BusNavigator.Monitoring.DataService.Data.Direction.Rx)
               {
                 csm = ChecksumMode.StandardMit;
               }
