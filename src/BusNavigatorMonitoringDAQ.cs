@@ -676,10 +676,10 @@ namespace torneTec.BusNavigator.BusNavigatorMonitoringDAQ
                 case DSCBnReplayClient.StartReplayResultEnum.CAN_NOT_OPEN_LOGFILE:
                   // Log file failures carry the log file path in the message, so the failing file
                   // can be named.
-                  submitMessage(MonitoringDAQMessageTypes.LOAD_LOGFILE_FAIL, replayInfo.LogFileFullPath);
+                  submitMessage(MonitoringDAQMessageTypes.LOAD_LOGFILE_FAIL, replayInfo.ReplayLogFileFullPath);
                   break;
                 case DSCBnReplayClient.StartReplayResultEnum.CAN_NOT_LOAD_FRAMES:
-                  submitMessage(MonitoringDAQMessageTypes.LOAD_FRAMES_FAIL, replayInfo.LogFileFullPath);
+                  submitMessage(MonitoringDAQMessageTypes.LOAD_FRAMES_FAIL, replayInfo.ReplayLogFileFullPath);
                   break;
                 // A core start failure and any result not listed here share START_REP_FAIL.
                 case DSCBnReplayClient.StartReplayResultEnum.REPLAY_CORE_START_FAILED:
