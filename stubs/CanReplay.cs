@@ -27,20 +27,18 @@ namespace torneTec.CmnDSValueAccess
     public class DSCReplayRingBuffer
     {
         private readonly Queue<DSCCanFrame> frames = new Queue<DSCCanFrame>();
-        private DSCCanFrame lastFrame;
         private int capacity;
 
         public bool AllowOverwrite { get; set; }
 
         /// <summary>
-        /// When set, each frame gets the time since the frame enqueued before it as DeltaTime.
+        /// The frames are sent by their ApplicationTimestamp; their DeltaTime is kept as enqueued.
         /// </summary>
         public bool CalcDeltaTime { get; set; }
 
         public void Setup(int capacity, bool allowOverwrite)
         {
             frames.Clear();
-            lastFrame = null;
             this.capacity = capacity;
             AllowOverwrite = allowOverwrite;
         }
@@ -73,10 +71,7 @@ namespace torneTec.CmnDSValueAccess
             copy.FrameType = frame.FrameType;
             copy.CANBusStatus = frame.CANBusStatus;
             Array.Copy(frame.Payload, copy.Payload, frame.Payload.Length);
-            if (CalcDeltaTime)
-                copy.DeltaTime = lastFrame == null ? 0.0 : copy.ApplicationTimestamp - lastFrame.ApplicationTimestamp;
             frames.Enqueue(copy);
-            lastFrame = copy;
         }
 
         internal DSCCanFrame[] ToArray()
