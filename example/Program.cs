@@ -38,9 +38,9 @@ namespace torneTec.BusNavigator.BusNavigatorMonitoringDAQ.Example
             module.PlatformName = Platform;
 
             string[] traffic = File.ReadAllLines(args[0]).Where(l => l.Trim().Length > 0).ToArray();
-            Monitor(module, platform, traffic, BusType.CAN, eBusType.BT_CAN, "CAN");
-            Monitor(module, platform, traffic, BusType.LIN, eBusType.BT_LIN, "LIN");
-            Monitor(module, platform, traffic, BusType.FlexRay, eBusType.BT_FLX, "FLX");
+            MonitorBus(module, platform, traffic, BusType.CAN, eBusType.BT_CAN, "CAN");
+            MonitorBus(module, platform, traffic, BusType.LIN, eBusType.BT_LIN, "LIN");
+            MonitorBus(module, platform, traffic, BusType.FlexRay, eBusType.BT_FLX, "FLX");
 
             Replay replay = new Replay { ReplayLogFileFullPath = args[1], NumberOfPasses = passes, IsReplayRunning = true };
             Call("AddReplayClient", module.AddReplayClient(replay));
@@ -60,7 +60,7 @@ namespace torneTec.BusNavigator.BusNavigatorMonitoringDAQ.Example
         /// <summary>
         /// Monitors one bus while its frames of the traffic file go over the platform.
         /// </summary>
-        private static void Monitor(IBusNavigatorMonitoringDAQ module, DSCValueAccess platform, string[] traffic, BusType busType, eBusType platformBusType, string bus)
+        private static void MonitorBus(IBusNavigatorMonitoringDAQ module, DSCValueAccess platform, string[] traffic, BusType busType, eBusType platformBusType, string bus)
         {
             string enablePath = bus + "/Enable";
             platform.DeclareVariable(Platform, enablePath, 0UL);
