@@ -160,14 +160,23 @@ namespace torneTec.BusNavigator.BusNavigatorMonitoringDAQ
                 finally
                 {
                     // This runs even when remBusDAQWatcher fails, so the receiver always ends
-                    // unconfigured and AddMonitoringClient can be called again.
-                    this.dictEnableVariables.Clear();
+                    // unconfigured and AddMonitoringClient can be called again. It takes
+                    // myCallbackLock, so no data callback or flush still uses what it clears.
+                    try
+                    {
+                        Monitor.Enter(myCallbackLock);
+                        this.dictEnableVariables.Clear();
 
-                    messages.clearTimeStampHistory();
-                    messages.clearFilters();
+                        messages.clearTimeStampHistory();
+                        messages.clearFilters();
 
-                    timestampConverter = null;
-                    clientConfigured = false;
+                        timestampConverter = null;
+                        clientConfigured = false;
+                    }
+                    finally
+                    {
+                        Monitor.Exit(myCallbackLock);
+                    }
                 }
             }
 

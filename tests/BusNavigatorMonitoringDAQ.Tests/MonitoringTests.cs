@@ -151,6 +151,18 @@ namespace torneTec.BusNavigator.BusNavigatorMonitoringDAQ.Tests
             Assert.Empty(client.Frames);
             Assert.False(module.RemoveMonitoringClient(client));
             Assert.True(module.AddMonitoringClient(new Config(BusType.CAN, 1, CanEnable), client));
+
+            // A removal waits for the flush that a stop left delivering before it clears what the flush uses.
+            Assert.True(module.StartMonitoring(client, new Infos(), new Infos()));
+            ManualResetEvent delivering = new ManualResetEvent(false), release = new ManualResetEvent(false);
+            client.OnDelivery = () => { delivering.Set(); release.WaitOne(); };
+            Assert.True(module.StopMonitoring(client));
+            Assert.True(delivering.WaitOne(0));
+            Thread remove = new Thread(() => module.RemoveMonitoringClient(client));
+            remove.Start();
+            Assert.False(remove.Join(300));
+            release.Set();
+            Assert.True(remove.Join(5000));
         }
 
         [Fact]
