@@ -29,6 +29,7 @@ namespace torneTec.BusNavigator.BusNavigatorMonitoringDAQ
         private bool active;
         private bool clientConfigured;
         private MonitoringTimestampConversions timestampConverter;
+        private Thread finishThread;
 
         
 
@@ -198,6 +199,11 @@ namespace torneTec.BusNavigator.BusNavigatorMonitoringDAQ
                 if (!clientConfigured)
                     throw new Exception("Nothing configured.");
 
+                // The flush thread of the last stop clears active. A stop waits for it at most 5 s,
+                // so a start waits for it as long before it checks active.
+                if ((finishThread != null) && !finishThread.Join(5000))
+                    throw new Exception("The last stop is still delivering.");
+
                 // A repeated start is ignored, so each enable counter is raised only once for each
                 // active period.
                 if (!active)
@@ -261,8 +267,9 @@ namespace torneTec.BusNavigator.BusNavigatorMonitoringDAQ
                 {
                     // The flush thread takes myCallbackLock, sets active to false and delivers the
                     // remaining messages while this thread lowers the counters. The Join waits at
-                    // most 5 s, after which the thread keeps running on its own.
-                    Thread finishThread = new Thread(finishedThreadStart);
+                    // most 5 s, after which the thread keeps running on its own until the next start
+                    // waits for it.
+                    finishThread = new Thread(finishedThreadStart);
                     finishThread.SetApartmentState(ApartmentState.STA);
                     finishThread.Name = "finishedThread";
                     finishThread.Start();

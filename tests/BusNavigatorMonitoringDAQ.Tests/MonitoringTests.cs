@@ -108,6 +108,22 @@ namespace torneTec.BusNavigator.BusNavigatorMonitoringDAQ.Tests
             Assert.True(module.StopMonitoring(client));
             Assert.Equal(new[] { 0x10, 0x11, 0x13 }, client.Frames.Select(f => f.FrameID));
             Assert.Equal(0.0, client.Frames.Last().DeltaTime);
+
+            // A stop whose flush still waits for a delivery returns after 5 s; the next start waits for that flush.
+            Assert.True(module.StartMonitoring(client, new Infos(), new Infos()));
+            ManualResetEvent delivering = new ManualResetEvent(false), release = new ManualResetEvent(false);
+            client.OnDelivery = () => { client.OnDelivery = () => { }; delivering.Set(); release.WaitOne(); };
+            new Thread(() => platform.PutFrames(Host.Platform, 1, eBusType.BT_CAN, Host.Can(1, 0x14, 1.4))).Start();
+            Assert.True(delivering.WaitOne(5000));
+            Assert.True(module.StopMonitoring(client));
+            bool started = false;
+            Thread start = new Thread(() => started = module.StartMonitoring(client, new Infos(), new Infos()));
+            start.Start();
+            Assert.False(start.Join(300));
+            release.Set();
+            Assert.True(start.Join(5000) && started);
+            platform.PutFrames(Host.Platform, 1, eBusType.BT_CAN, Host.Can(1, 0x15, 1.5));
+            Assert.Equal(0x15, client.Frames.Last().FrameID);
         }
 
         [Fact]
