@@ -193,6 +193,7 @@ namespace torneTec.BusNavigator.BusNavigatorMonitoringDAQ
 
         public void StartMonitoring(IBnMonitoringInfos monitoringPassInfos, IBnMonitoringInfos monitoringBlockInfos)
         {
+            List<DSCBnDAQEnableVariable> raisedVariables = new List<DSCBnDAQEnableVariable>();
             try
             {
                 Monitor.Enter(myLock);
@@ -224,7 +225,7 @@ namespace torneTec.BusNavigator.BusNavigatorMonitoringDAQ
                             numVal = 255;
                         if (!busNavValueAccess.WriteValue(numVal, enableVar.EnableVarPath))
                             throw new Exception("WriteValue for <" + enableVar.EnableVarPath + "> failed.");
-                       
+                        raisedVariables.Add(enableVar);
                     }
 
                     // Must run while active is still false, because ConfigureFilters throws during
@@ -246,6 +247,13 @@ namespace torneTec.BusNavigator.BusNavigatorMonitoringDAQ
             }
             catch (Exception ex)
             {
+                // A failed start lowers again the counters it raised, as a stop would.
+                foreach (DSCBnDAQEnableVariable enableVar in raisedVariables)
+                {
+                    Object readVal = null;
+                    if (busNavValueAccess.ReadValue(ref readVal, enableVar.EnableVarPath) && (Convert.ToUInt64(readVal) > 0))
+                        busNavValueAccess.WriteValue(Convert.ToUInt64(readVal) - 1, enableVar.EnableVarPath);
+                }
                 throw new Exception("StartMonitoring >> " + ex.Message, ex);
             }
             finally
