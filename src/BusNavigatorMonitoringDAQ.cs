@@ -494,13 +494,21 @@ namespace torneTec.BusNavigator.BusNavigatorMonitoringDAQ
         /// </summary>
         public bool RemoveMonitoringClient(IBnMonitoringClient monitoringClient)
         {
-            if (canMonitoringClientsDict.ContainsKey(monitoringClient))
-                return RemoveMonitoringClient(BusType.CAN, monitoringClient);
-            if (linMonitoringClientsDict.ContainsKey(monitoringClient))
-                return RemoveMonitoringClient(BusType.LIN, monitoringClient);
-            if (flxMonitoringClientsDict.ContainsKey(monitoringClient))
-                return RemoveMonitoringClient(BusType.FlexRay, monitoringClient);
-            return false;
+            try
+            {
+                Monitor.Enter(myLock);
+                if (canMonitoringClientsDict.ContainsKey(monitoringClient))
+                    return RemoveMonitoringClient(BusType.CAN, monitoringClient);
+                if (linMonitoringClientsDict.ContainsKey(monitoringClient))
+                    return RemoveMonitoringClient(BusType.LIN, monitoringClient);
+                if (flxMonitoringClientsDict.ContainsKey(monitoringClient))
+                    return RemoveMonitoringClient(BusType.FlexRay, monitoringClient);
+                return false;
+            }
+            finally
+            {
+                Monitor.Exit(myLock);
+            }
         }
 
         /// <summary>
@@ -509,13 +517,21 @@ namespace torneTec.BusNavigator.BusNavigatorMonitoringDAQ
         /// </summary>
         public bool StartMonitoring(IBnMonitoringClient monitoringClient, IBnMonitoringInfos monitoringPassInfos, IBnMonitoringInfos monitoringBlockInfos)
         {
-            if (canMonitoringClientsDict.ContainsKey(monitoringClient))
-                return StartMonitoring(BusType.CAN, monitoringClient, monitoringPassInfos, monitoringBlockInfos);
-            if (linMonitoringClientsDict.ContainsKey(monitoringClient))
-                return StartMonitoring(BusType.LIN, monitoringClient, monitoringPassInfos, monitoringBlockInfos);
-            if (flxMonitoringClientsDict.ContainsKey(monitoringClient))
-                return StartMonitoring(BusType.FlexRay, monitoringClient, monitoringPassInfos, monitoringBlockInfos);
-            return false;
+            try
+            {
+                Monitor.Enter(myLock);
+                if (canMonitoringClientsDict.ContainsKey(monitoringClient))
+                    return StartMonitoring(BusType.CAN, monitoringClient, monitoringPassInfos, monitoringBlockInfos);
+                if (linMonitoringClientsDict.ContainsKey(monitoringClient))
+                    return StartMonitoring(BusType.LIN, monitoringClient, monitoringPassInfos, monitoringBlockInfos);
+                if (flxMonitoringClientsDict.ContainsKey(monitoringClient))
+                    return StartMonitoring(BusType.FlexRay, monitoringClient, monitoringPassInfos, monitoringBlockInfos);
+                return false;
+            }
+            finally
+            {
+                Monitor.Exit(myLock);
+            }
         }
 
         /// <summary>
@@ -523,13 +539,21 @@ namespace torneTec.BusNavigator.BusNavigatorMonitoringDAQ
         /// </summary>
         public bool StopMonitoring(IBnMonitoringClient monitoringClient)
         {
-            if (canMonitoringClientsDict.ContainsKey(monitoringClient))
-                return StopMonitoring(BusType.CAN, monitoringClient);
-            if (linMonitoringClientsDict.ContainsKey(monitoringClient))
-                return StopMonitoring(BusType.LIN, monitoringClient);
-            if (flxMonitoringClientsDict.ContainsKey(monitoringClient))
-                return StopMonitoring(BusType.FlexRay, monitoringClient);
-            return false;
+            try
+            {
+                Monitor.Enter(myLock);
+                if (canMonitoringClientsDict.ContainsKey(monitoringClient))
+                    return StopMonitoring(BusType.CAN, monitoringClient);
+                if (linMonitoringClientsDict.ContainsKey(monitoringClient))
+                    return StopMonitoring(BusType.LIN, monitoringClient);
+                if (flxMonitoringClientsDict.ContainsKey(monitoringClient))
+                    return StopMonitoring(BusType.FlexRay, monitoringClient);
+                return false;
+            }
+            finally
+            {
+                Monitor.Exit(myLock);
+            }
         }
 
         #endregion
@@ -617,12 +641,20 @@ namespace torneTec.BusNavigator.BusNavigatorMonitoringDAQ
             get 
             { 
                 int count = 0;
-                // Counts only clients that report Active. For example, 3 added clients of which 2
-                // are running give 2.
-                foreach (DSCBnReplayClient replayClient in this.canReplayClientsDict.Values)
+                try
                 {
-                    if (replayClient.Active)
-                        count ++;
+                    Monitor.Enter(myLock);
+                    // Counts only clients that report Active. For example, 3 added clients of
+                    // which 2 are running give 2.
+                    foreach (DSCBnReplayClient replayClient in this.canReplayClientsDict.Values)
+                    {
+                        if (replayClient.Active)
+                            count ++;
+                    }
+                }
+                finally
+                {
+                    Monitor.Exit(myLock);
                 }
                 return count;
             }
@@ -637,13 +669,21 @@ namespace torneTec.BusNavigator.BusNavigatorMonitoringDAQ
         /// <returns>false if the replay client is unknown or active, otherwise true</returns>
         public bool UpdateReplayClient(IBnReplay replayInfo, ReplayClientUpdateType updateType)
         {
-            // Only checks state; the update type is not used. Returns true only for a known,
-            // inactive client. A null replay info makes ContainsKey throw ArgumentNullException.
-            if (!canReplayClientsDict.ContainsKey(replayInfo))
-                return false;
-            if (canReplayClientsDict[replayInfo].Active)
-                return false;
-            return true;
+            try
+            {
+                Monitor.Enter(myLock);
+                // Only checks state; the update type is not used. Returns true only for a known,
+                // inactive client. A null replay info makes ContainsKey throw ArgumentNullException.
+                if (!canReplayClientsDict.ContainsKey(replayInfo))
+                    return false;
+                if (canReplayClientsDict[replayInfo].Active)
+                    return false;
+                return true;
+            }
+            finally
+            {
+                Monitor.Exit(myLock);
+            }
         }
 
         /// <summary>
