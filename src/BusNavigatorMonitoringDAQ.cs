@@ -188,6 +188,7 @@ namespace torneTec.BusNavigator.BusNavigatorMonitoringDAQ
 
         private void logError(string errText)
         {
+            System.Diagnostics.Trace.WriteLine(errText);
         }
         #endregion
 

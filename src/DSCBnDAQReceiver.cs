@@ -54,6 +54,7 @@ namespace torneTec.BusNavigator.BusNavigatorMonitoringDAQ
 
         private void logInfo(string text)
         {
+            System.Diagnostics.Trace.WriteLine(text);
         }
 
 
