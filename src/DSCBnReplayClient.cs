@@ -206,43 +206,43 @@ public class DSCBnReplayClient : IDSCanStatusReceiver, IBusNavNotification
 
           // A single frame object is reused for every line, which assumes EnqueueBusFrame copies
           // its contents. The buffer has 8 payload bytes, so DataLength must not exceed 8.
-          DSCCanFrame irgendwas = new DSCCanFrame(8);
+          DSCCanFrame canFrame = new DSCCanFrame(8);
 
           foreach (IGenericLogFileLineContainer genericLine in LogFileHelper.LineIterator(logFileReadCookie, sectionIdx, 0.000))
           {
             // we only care about CANLIN data entries
             if (genericLine.CanLinContainer != null)
             {
-              irgendwas.ApplicationTimestamp = genericLine.CanLinContainer.ApplicationTime;
+              canFrame.ApplicationTimestamp = genericLine.CanLinContainer.ApplicationTime;
 
-              irgendwas.DeltaTime = genericLine.CanLinContainer.DeltaTime;
+              canFrame.DeltaTime = genericLine.CanLinContainer.DeltaTime;
 
-              irgendwas.BusID = genericLine.CanLinContainer.CANUniqueID;
+              canFrame.BusID = genericLine.CanLinContainer.CANUniqueID;
 
-              irgendwas.FrameID = genericLine.CanLinContainer.FrameID;
+              canFrame.FrameID = genericLine.CanLinContainer.FrameID;
 
               if (genericLine.CanLinContainer.DirectionRx)
               {
-                irgendwas.Direction = eDirection.RX;
+                canFrame.Direction = eDirection.RX;
               }
               else
               {
-                irgendwas.Direction = eDirection.TX;
+                canFrame.Direction = eDirection.TX;
               }
 
-              irgendwas.DLC = genericLine.CanLinContainer.DataLength;
-              for (ushort i = 0; i < irgendwas.DLC; i++)
+              canFrame.DLC = genericLine.CanLinContainer.DataLength;
+              for (ushort i = 0; i < canFrame.DLC; i++)
               {
-                irgendwas.Payload[i] = genericLine.CanLinContainer.Payload[i];
+                canFrame.Payload[i] = genericLine.CanLinContainer.Payload[i];
               }
 
               if (!genericLine.CanLinContainer.ExtendedID)
               {
-                irgendwas.FrameType = eBusFrameType.CAN_ID_STANDARD;
+                canFrame.FrameType = eBusFrameType.CAN_ID_STANDARD;
               }
               else
               {
-                irgendwas.FrameType = eBusFrameType.CAN_ID_EXTENDED;
+                canFrame.FrameType = eBusFrameType.CAN_ID_EXTENDED;
               }
 
               // If the frame count in the section info is too low, the buffer grows by 1000 slots
@@ -252,7 +252,7 @@ public class DSCBnReplayClient : IDSCanStatusReceiver, IBusNavNotification
                 this.replayEngine.ReplayRingBuffer.Grow(1000);
               }
 
-              this.replayEngine.ReplayRingBuffer.EnqueueBusFrame(irgendwas);
+              this.replayEngine.ReplayRingBuffer.EnqueueBusFrame(canFrame);
             }
           }
 
