@@ -19,7 +19,7 @@ namespace torneTec.BusNavigator.BusNavigatorMonitoringDAQ
 public class DSCBnReplayClient : IDSCanStatusReceiver, IBusNavNotification
 {
 
-  private torneTec.BusNavigator.Automation.Internal.IBnReplay replayClient;
+  private torneTec.BusNavigator.Automation.Internal.IBnReplay replayInfo;
   private ICanReplay replayEngine;
   private LogFileCookie logFileReadCookie;
 
@@ -43,11 +43,11 @@ public class DSCBnReplayClient : IDSCanStatusReceiver, IBusNavNotification
   private bool clientConfigured;
 
 
-  public DSCBnReplayClient(string platformName, DSCValueAccess valueAccess, torneTec.BusNavigator.Automation.Internal.IBnReplay replayClient)
+  public DSCBnReplayClient(string platformName, DSCValueAccess valueAccess, torneTec.BusNavigator.Automation.Internal.IBnReplay replayInfo)
   {
     replayEngine = new DSCCanReplay();
     logFileReadCookie = null;
-    this.replayClient = replayClient;
+    this.replayInfo = replayInfo;
 
     this.valueAccess = valueAccess;
     this.platformName = platformName;
@@ -171,7 +171,7 @@ public class DSCBnReplayClient : IDSCanStatusReceiver, IBusNavNotification
       {
         // preparing the data
         {
-          logFileReadCookie = LogFileHelper.CreateReadCookie(replayClient.ReplayLogFileFullPath);
+          logFileReadCookie = LogFileHelper.CreateReadCookie(replayInfo.ReplayLogFileFullPath);
 
           if (logFileReadCookie.State == LogFileCookie.LogFileCookieStateEnum.ERROR)
           {
@@ -261,16 +261,16 @@ public class DSCBnReplayClient : IDSCanStatusReceiver, IBusNavNotification
           // The engine takes a pass count and a duration. int.MaxValue and double.MaxValue serve
           // as the "unbounded" value for whichever limit the mode does not use. Any other
           // RepeatType leaves replayResult false and is reported as a core start failure.
-          switch (replayClient.RepeatType)
+          switch (replayInfo.RepeatType)
           {
               case RepeatType.RepeatForDuration:
-                  replayResult = replayEngine.StartReplay(int.MaxValue, replayClient.Duration, (IBusNavNotification)this);
+                  replayResult = replayEngine.StartReplay(int.MaxValue, replayInfo.Duration, (IBusNavNotification)this);
                   break;
               case RepeatType.RepeatIndefinitely:
                   replayResult = replayEngine.StartReplay(int.MaxValue, (double)double.MaxValue, (IBusNavNotification)this);
                   break;
               case RepeatType.RepeatNTimes:
-                  replayResult = replayEngine.StartReplay(replayClient.NumberOfPasses, (double)double.MaxValue, (IBusNavNotification)this);
+                  replayResult = replayEngine.StartReplay(replayInfo.NumberOfPasses, (double)double.MaxValue, (IBusNavNotification)this);
                   break;
           }
 
@@ -385,7 +385,7 @@ public class DSCBnReplayClient : IDSCanStatusReceiver, IBusNavNotification
 
       // The notification updates only the automation-side flag. Active stays set until StopReplay
       // or IsOffline runs.
-      replayClient.IsReplayRunning = false;
+      replayInfo.IsReplayRunning = false;
     }
     finally
     {
@@ -401,7 +401,7 @@ public class DSCBnReplayClient : IDSCanStatusReceiver, IBusNavNotification
       System.Threading.Monitor.Enter(myLock);
 
       // active flag is referring to the server side state from here
-      replayClient.IsReplayRunning = false;
+      replayInfo.IsReplayRunning = false;
     }
     finally
     {
