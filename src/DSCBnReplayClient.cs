@@ -78,7 +78,7 @@ public class DSCBnReplayClient : IDSCanStatusReceiver, IBusNavNotification
       replayEngine.clearFilters();
 
       // triggers IsOnline notification
-      DSCCanStatusConfig state = valueAccess.addDSCanStatusWatcher(platformName, (IDSCanStatusReceiver)this);
+      DSCCanStatusConfig state = valueAccess.addDSCanStatusWatcher(platformName, this);
       // The watcher can report the current state only through the return value, so an
       // already-online device is brought online here by hand.
       if (state.Online)
@@ -120,7 +120,7 @@ public class DSCBnReplayClient : IDSCanStatusReceiver, IBusNavNotification
         replayEngine.GoOffline();
 
         // we do not care about device online/offline
-        valueAccess.remDSCanStatusWatcher((IDSCanStatusReceiver)this);
+        valueAccess.remDSCanStatusWatcher(this);
       }
       finally
       {
@@ -264,13 +264,13 @@ public class DSCBnReplayClient : IDSCanStatusReceiver, IBusNavNotification
           switch (replayInfo.RepeatType)
           {
               case RepeatType.RepeatForDuration:
-                  replayResult = replayEngine.StartReplay(int.MaxValue, replayInfo.Duration, (IBusNavNotification)this);
+                  replayResult = replayEngine.StartReplay(int.MaxValue, replayInfo.Duration, this);
                   break;
               case RepeatType.RepeatIndefinitely:
-                  replayResult = replayEngine.StartReplay(int.MaxValue, (double)double.MaxValue, (IBusNavNotification)this);
+                  replayResult = replayEngine.StartReplay(int.MaxValue, double.MaxValue, this);
                   break;
               case RepeatType.RepeatNTimes:
-                  replayResult = replayEngine.StartReplay(replayInfo.NumberOfPasses, (double)double.MaxValue, (IBusNavNotification)this);
+                  replayResult = replayEngine.StartReplay(replayInfo.NumberOfPasses, double.MaxValue, this);
                   break;
           }
 
