@@ -76,9 +76,8 @@ namespace torneTec.BusNavigator.BusNavigatorMonitoringDAQ
         {
             get
             {
-                eCanBusStatus temp = this.frame.CANBusStatus;
                 // Any unlisted status maps to CanBusStatusInvalid.
-                switch (temp)
+                switch (this.frame.CANBusStatus)
                 {
                     case eCanBusStatus.BusOff:
                         return torneTec.BusNavigator.Monitoring.DataService.Data.BusStatus.BusOff;

@@ -151,8 +151,6 @@ public class DSCBnReplayClient : IDSCanStatusReceiver, IBusNavNotification
   /// </summary>
   public StartReplayResultEnum StartReplay(IBnMonitoringInfos monitoringPassInfos, IBnMonitoringInfos monitoringBlockInfos)
   {
-    StartReplayResultEnum res = StartReplayResultEnum.OK;
-
     try
     {
       System.Threading.Monitor.Enter(myLock);
@@ -288,7 +286,7 @@ public class DSCBnReplayClient : IDSCanStatusReceiver, IBusNavNotification
       {
       }
 
-      return res;
+      return StartReplayResultEnum.OK;
     }
     finally
     {
@@ -321,8 +319,7 @@ public class DSCBnReplayClient : IDSCanStatusReceiver, IBusNavNotification
     {
       // Every exception is wrapped with the method name as a prefix, so nested calls produce
       // messages such as "IsOffline >> StopReplay >> ...".
-      Exception outer = new Exception("StopReplay >> " + e.Message, e);
-      throw outer;
+      throw new Exception("StopReplay >> " + e.Message, e);
     }
     finally
     {
@@ -368,8 +365,7 @@ public class DSCBnReplayClient : IDSCanStatusReceiver, IBusNavNotification
     }
     catch (Exception e)
     {
-      Exception outer = new Exception("ConfigureFilters >> " + e.Message, e);
-      throw outer;
+      throw new Exception("ConfigureFilters >> " + e.Message, e);
     }
     finally
     {
@@ -429,8 +425,7 @@ public class DSCBnReplayClient : IDSCanStatusReceiver, IBusNavNotification
     }
     catch (Exception e)
     {
-      Exception outer = new Exception("IsOffline >> " + e.Message, e);
-      throw outer;
+      throw new Exception("IsOffline >> " + e.Message, e);
     }
     finally
     {
@@ -451,8 +446,7 @@ public class DSCBnReplayClient : IDSCanStatusReceiver, IBusNavNotification
     }
     catch (Exception e)
     {
-      Exception outer = new Exception("IsOnline >> " + e.Message, e);
-      throw outer;
+      throw new Exception("IsOnline >> " + e.Message, e);
     }
     finally
     {
